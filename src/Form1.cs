@@ -10,8 +10,7 @@ namespace ttBrowserUpdateList
     {
         public static string path = AppDomain.CurrentDomain.BaseDirectory;
         /// <summary>
-        /// Static and never cleared, so a second click appends the whole tree again and the saved
-        /// list holds duplicates.
+        /// Entries of the current click; cleared when a click starts.
         /// </summary>
         public static JArray fileStringArray = new JArray();
         public Form1()
@@ -21,6 +20,7 @@ namespace ttBrowserUpdateList
 
         private void btnCreateList_Click(object sender, EventArgs e)
         {
+            fileStringArray.Clear();
             if (string.IsNullOrEmpty(path))
             {
                 MessageBox.Show("路径不存在!");
@@ -37,8 +37,6 @@ namespace ttBrowserUpdateList
                     GetChildDicsName(mydir);
                 }
             }
-            // Runs even after a missing-path message, so entries left from an earlier click can
-            // still be written.
             if (fileStringArray.Count > 0)
             {
                 SetUpdateList();
@@ -52,8 +50,8 @@ namespace ttBrowserUpdateList
             {
                 // Relative folder of this file: the base directory prefix is removed, and the base
                 // directory ends with a separator, so a file two levels down gets "sub\inner\", a
-                // top-level file "". Replace removes every match, not only the prefix.
-                string xpath = dir.FullName.Replace(path, "");
+                // top-level file "".
+                string xpath = dir.FullName.Substring(path.Length);
                 if (xpath != "")
                 {
                     xpath = xpath + "\\";
@@ -101,15 +99,15 @@ namespace ttBrowserUpdateList
                     elemList.AppendChild(elemAdd);
                 }
                 node.AppendChild(elemList);
-                string DateTimeNow = DateTime.Now.ToString("yyyy-MM-dd");
-                string TimeNow = DateTime.Now.ToString("HH:mm:ss");
+                DateTime now = DateTime.Now;
+                string DateTimeNow = now.ToString("yyyy-MM-dd");
+                string TimeNow = now.ToString("HH:mm:ss");
                 if (!Directory.Exists(path + "UpdateList"))
                 {
                     Directory.CreateDirectory(path + "UpdateList");
                 }
                 // Seconds-resolution name, e.g. 2024-03-05 14:07:09 gives
-                // UpdateList20240305140709.xml; the date and time come from two separate clock
-                // reads, so around midnight they can belong to different days.
+                // UpdateList20240305140709.xml.
                 string FileName = path + "UpdateList\\UpdateList" + DateTimeNow.Replace("-", "") + TimeNow.Replace(":", "") + ".xml";
                 doc.Save(FileName);
                 MessageBox.Show("生成更新列表成功");

@@ -66,10 +66,35 @@ namespace ttBrowserUpdateList.Tests
             Write(root, Path.Combine("sub", "inner.txt"));
             Write(root, "debug.log");
             Write(root, Path.Combine("Cache", "cached.txt"));
+            // A folder whose path repeats the base path: only the prefix is removed.
+            Write(root, "x" + root + "y" + Path.DirectorySeparatorChar + "deep.txt");
             Form1.path = root;
 
             ClickCreateList();
 
+            Assert.Equal(new[] { "deep.txt|x" + root + "y\\", "inner.txt|sub\\", "top.txt|" }, SavedEntries(root));
+        }
+
+        [Fact]
+        public void FailedClicksSaveNothingAndLeaveNothingForTheNext()
+        {
+            string root = NewTree();
+            Write(root, "top.txt");
+            Write(root, Path.Combine("sub", "inner.txt"));
+            Write(root, "UpdateList");
+            Form1.path = root;
+
+            ClickCreateList();
+            Assert.False(Directory.Exists(Path.Combine(root, "UpdateList")));
+
+            string missing = NewTree() + "missing" + Path.DirectorySeparatorChar;
+            Form1.path = missing;
+            ClickCreateList();
+            Assert.False(Directory.Exists(missing));
+
+            File.Delete(Path.Combine(root, "UpdateList"));
+            Form1.path = root;
+            ClickCreateList();
             Assert.Equal(new[] { "inner.txt|sub\\", "top.txt|" }, SavedEntries(root));
         }
     }

@@ -70,9 +70,9 @@ namespace ttBrowserUpdateList
             {
                 foreach (DirectoryInfo f1 in di)
                 {
-                    // Skipped folders are pruned with everything below them, since recursion never
-                    // enters them.
-                    if (f1.Name == "Cache" || f1.Name == "plugins" || f1.Name == "x64" || f1.Name == "x86" || f1.Name == "log")
+                    // Skipped folders, and the UpdateList folder that lists are saved to, are pruned
+                    // with everything below them, since recursion never enters them.
+                    if (f1.Name == "Cache" || f1.Name == "plugins" || f1.Name == "x64" || f1.Name == "x86" || f1.Name == "log" || f1.FullName == path + "UpdateList")
                     {
                         continue;
                     }

@@ -68,9 +68,13 @@ namespace ttBrowserUpdateList.Tests
             Write(root, Path.Combine("Cache", "cached.txt"));
             // A folder whose path repeats the base path: only the prefix is removed.
             Write(root, "x" + root + "y" + Path.DirectorySeparatorChar + "deep.txt");
+            // An earlier run's list, in the folder the new one is saved to.
+            string earlier = Path.Combine("UpdateList", "UpdateList20240305140709.xml");
+            Write(root, earlier);
             Form1.path = root;
 
             ClickCreateList();
+            File.Delete(root + earlier);
 
             Assert.Equal(new[] { "deep.txt|x" + root + "y\\", "inner.txt|sub\\", "top.txt|" }, SavedEntries(root));
         }

@@ -61,10 +61,10 @@ namespace ttBrowserUpdateList
                 {
                     continue;
                 }
-                JObject filters = new JObject();
-                filters.Add("key", fileName);
-                filters.Add("value", xpath);
-                fileStringArray.Add(filters);
+                JObject entry = new JObject();
+                entry.Add("key", fileName);
+                entry.Add("value", xpath);
+                fileStringArray.Add(entry);
             }
             if (di.Length != 0)
             {
